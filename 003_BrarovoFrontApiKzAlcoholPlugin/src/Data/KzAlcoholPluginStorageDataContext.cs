@@ -4,6 +4,8 @@ using System.Data;
 using System.Linq;
 using LinqToDB;
 using LinqToDB.Data;
+using LinqToDB.DataProvider.SQLite;
+using LinqToDB.Mapping;
 using Brarovo.Front.Api.KzAlcoholPlugin.Data.Entity;
 using Brarovo.Front.Api.KzAlcoholPlugin.Data.Migrations;
 using Brarovo.Front.Api.KzAlcoholPlugin.Models;
@@ -27,6 +29,22 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
 
     private ITable<NomenclatureSyncStateEntityItem> NomenclatureSyncStates => this.GetTable<NomenclatureSyncStateEntityItem>();
 
+    public KzAlcoholPluginStorageDataContext(string connectionString, MappingSchema mappingSchema, ILog logger)
+      : base(new DataOptions().UseSQLite(connectionString, SQLiteProvider.System).UseMappingSchema(mappingSchema))
+    {
+      this.logger = logger;
+    }
+
+    public IReadOnlyCollection<MenuItemProductInfoEntityItem> GetMenuItemProductInfos()
+    {
+      return this.ExecuteDatabaseOperation((() => this.MenuItemProductInfos.ToList()));
+    }
+
+    public IReadOnlyCollection<OpenedContainerEntityItem> GetOpenedContainers()
+    {
+      return this.ExecuteDatabaseOperation((() => this.OpenedContainers.ToList()));
+    }
+
     public void AddVersionDb(int migrationMaxNumber)
     {
       this.ExecuteDatabaseOperation((() =>
@@ -43,7 +61,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
         else
         {
           VersionDbEntityItem versionDbEntityItem2 = new VersionDbEntityItem(migrationMaxNumber);
-          this.VersionDb.Insert(versionDbEntityItem2);
+          this.Insert(versionDbEntityItem2);
         }
       }));
     }
@@ -93,7 +111,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
         // per key, so the SingleOrDefault reads keep working.
         if (existing == null)
         {
-          NomenclatureSyncStates.Insert(new NomenclatureSyncStateEntityItem("LastSyncedTerminalsGroupId", terminalsGroupId));
+          this.Insert(new NomenclatureSyncStateEntityItem("LastSyncedTerminalsGroupId", terminalsGroupId));
           return;
         }
 
@@ -129,11 +147,11 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
 
             if (existingProductsDictionary.ContainsKey(productId))
             {
-              this.MenuItemProductInfos.Update(menuItemProductInfo1);
+              this.Update(menuItemProductInfo1);
             }
             else
             {
-              this.MenuItemProductInfos.Insert(menuItemProductInfo1);
+              this.Insert(menuItemProductInfo1);
             }
           }
           // A row is removed only if it is neither in the new list nor referenced by an opened
@@ -271,7 +289,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
       // wrapped the same way.
       try
       {
-        this.OpenedContainers.Insert(openedContainer);
+        this.Insert(openedContainer);
         return true;
       }
       catch (Exception ex) when (IsUniqueConstraintViolation(ex))

@@ -42,7 +42,7 @@ internal static class DataContextExtensions
             ServerName: null,
             SchemaName: null,
             TableName: null,
-            TableOptions.None,
+            TableOptions: TableOptions.None,
             DefaultNullable: LinqToDB.SqlQuery.DefaultNullable.None
         ));
     }

@@ -28,7 +28,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Services
         /// <summary>
         /// A null iconGeometry is passed through unchanged.
         /// </summary>
-        public IDisposable AddButtonToOrderEditScreen(string caption, Action<(Data.Orders.IOrder order, IOperationService operationService, IViewManager viewManager)> callback, string iconGeometry = null)
+        public IDisposable AddButtonToOrderEditScreen(string caption, Action<(Api.Data.Orders.IOrder order, IOperationService operationService, IViewManager viewManager)> callback, string iconGeometry = null)
         {
             return PluginContext.Operations.AddButtonToOrderEditScreen(caption, callback, iconGeometry);
         }

@@ -34,7 +34,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Services
             IntPtr? iikoFrontWindow = FindIikoFrontWindow();
             if (!iikoFrontWindow.HasValue)
             {
-                logger.Warn("Cannot show window: " + PluginResources.WindowManager_IikoFrontWindowNotFound);
+                logger.Warn("Cannot show window: " + PluginResources.WindowManager_BraratroFrontWindowNotFound);
                 return;
             }
 
@@ -106,13 +106,13 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Services
 
             if (processes.Length == 0)
             {
-                logger.Warn(PluginResources.WindowManager_IikoFrontProcessZero);
+                logger.Warn(PluginResources.WindowManager_BraratroFrontProcessZero);
                 return null;
             }
 
             if (processes.Length > 1)
             {
-                logger.WarnFormat(PluginResources.WindowManager_IikoFrontProcessMany, processes.Length);
+                logger.WarnFormat(PluginResources.WindowManager_BraratroFrontProcessMany, processes.Length);
                 return null;
             }
 

@@ -1,0 +1,14 @@
+namespace Brarovo.Front.Api.KzAlcoholPlugin.Models;
+
+/// <summary>
+/// Категория ошибки операции для телеметрии.
+/// </summary>
+internal enum OperationErrorCategory
+{
+    None,
+    MarkingCodeNotSpecified,
+    ProductNotSpecified,
+    MarkingCodeAlreadyUsed,
+    FiscalizationFailed,
+    Unknown
+}

@@ -1,0 +1,11 @@
+using System;
+using Brarovo.Front.Api.KzAlcoholPlugin.Models;
+
+namespace Brarovo.Front.Api.KzAlcoholPlugin.Services;
+
+internal interface IPluginSettingsStore
+{
+    PluginSettings Load();
+    void Save(PluginSettings settings);
+    PluginSettings Update(Action<PluginSettings> mutate);
+}

@@ -1,0 +1,8 @@
+namespace Brarovo.Front.Api.KzAlcoholPlugin.Services.Telemetry;
+
+internal interface ITelemetrySettings
+{
+    string TelemetryCollectorUrl { get; }
+    bool TelemetryCollectMetrics { get; }
+    int TelemetryExportIntervalMinutes { get; }
+}
