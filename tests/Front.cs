@@ -2,6 +2,8 @@ using System.IO;
 using System.Windows.Threading;
 using Brarovo.Front.Api.KzAlcoholPlugin.Data;
 using Brarovo.Front.Api.KzAlcoholPlugin.DependencyInjection;
+using Brarovo.Front.Api.KzAlcoholPlugin.Services;
+using Brarovo.Front.Api.KzAlcoholPlugin.Ui.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -36,6 +38,25 @@ internal sealed class Front : IDisposable
     public T Get<T>() => Services.GetRequiredService<T>();
 
     public T Create<T>(params object[] arguments) => ActivatorUtilities.CreateInstance<T>(Services, arguments);
+
+    /// <summary>A product on the menu of the given section, else of the host group's own section.</summary>
+    public Product AddProduct(string name, string tnVedCode = "2203 00 090 0", RestaurantSection section = null)
+    {
+        if (section == null && Host.TerminalsGroup.Sections.Count == 0)
+            Host.TerminalsGroup.Sections.Add(new RestaurantSection());
+        var product = new Product(name, tnVedCode, section ?? (RestaurantSection)Host.TerminalsGroup.Sections[0]);
+        Host.Products.Add(product);
+        return product;
+    }
+
+    /// <summary>The open-container screen with the debounce delay the plug-in registers.</summary>
+    public OpenContainerViewModel CreateOpenContainerScreen() =>
+        Create<OpenContainerViewModel>(new DispatcherTimerDebouncer(TimeSpan.FromMilliseconds(400)));
+
+    /// <summary>The settings screen made of its panels, as the plug-in's container makes it.</summary>
+    public PluginSettingsViewModel CreateSettingsScreen() =>
+        Create<PluginSettingsViewModel>(Create<NomenclatureSettingsViewModel>(), Create<DraftAlcoholViewModel>(), Create<TelemetrySettingsViewModel>(),
+            (Func<TnVedCodesEditorViewModel>)(() => Create<TnVedCodesEditorViewModel>()));
 
     public void Dispose()
     {
