@@ -152,5 +152,8 @@ public class SettingsScreenTests
 
         window.GoBackCommand.Execute(null);
         Assert.True(closed);
+        closed = false;
+        ((IPluginSettingsViewModel)settingsScreen).CloseCommand.Execute(null);
+        Assert.True(closed);
     }
 }

@@ -36,6 +36,8 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Ui.ViewModels
             // The open container screen is given the window's back handler, so its own back
             // request pops the stack or closes the window.
             this.openContainerViewModel.NavigateBackRequested = GoBack;
+            // The settings screen's own Close closes the window through the window's close action.
+            this.settingsViewModel.SetCloseBaseWindowAction(() => this.CloseCommand.Execute(null));
         }
 
         /// <summary>
