@@ -1,6 +1,5 @@
 using Brarovo.Front.Api.KzAlcoholPlugin.Extensions;
 using Brarovo.Front.Api.KzAlcoholPlugin.Models;
-using Brarovo.Front.Api.KzAlcoholPlugin.Resources;
 using Brarovo.Front.Api.KzAlcoholPlugin.Services;
 using Xunit;
 
@@ -34,7 +33,7 @@ public class RegistrationTests
         Assert.Equal(OpenedContainerRegistrationError.ProductNotSpecified, service.RegisterOpenedContainer(Guid.Empty, "NEW").Error);
         var used = service.RegisterOpenedContainer(Guid.NewGuid(), "USED");
         Assert.Equal(OpenedContainerRegistrationError.MarkingCodeAlreadyUsed, used.Error);
-        Assert.Equal(PluginResources.MarkingCodeAlreadyRegistered, used.Error.ToUserMessage());
+        Assert.Equal("Код маркировки уже зарегистрирован", used.Error.ToUserMessage());
         Assert.Single(service.GetOpenedContainers());
     }
 }
