@@ -111,12 +111,6 @@ namespace Brarovo.Front.Api
             cardScanned.OnNext(new CardScannedEventArgs(data));
         }
 
-        public void FailScan()
-        {
-            cardScanning.OnNext(EventArgs.Empty);
-            cardScanningFailed.OnNext(EventArgs.Empty);
-        }
-
         public IObservable<CardScannedEventArgs> CardScanned => cardScanned;
         public IObservable<EventArgs> CardScanning => cardScanning;
         public IObservable<EventArgs> CardScanningFailed => cardScanningFailed;
