@@ -92,10 +92,12 @@ public class SettingsScreenTests
         editor.RemoveCodeCommand.Execute("2203 00 090 0");
         Assert.Single(editor.TnVedCodes);
         Type("2206 00 310 0");
-        Type("22.06");
+        Type("hello");
         Type("220600 3100");
         Assert.Equal(new[] { "2203 00 090 0", "2206 00 310 0" }, editor.TnVedCodes);
-        Assert.Equal(2, front.Host.Messages.Count(message => message == "Warning: " + PluginResources.TnVedCodeInvalidFormat));
+        Assert.Equal(
+            new[] { "hello", "220600 3100" }.Select(code => "Warning: " + string.Format(PluginResources.TnVedCodeInvalidFormat, code)),
+            front.Host.Messages.Where(message => message.StartsWith("Warning: ")));
 
         editor.SaveCommand.Execute(null);
         Assert.Null(settingsScreen.PopupContent);

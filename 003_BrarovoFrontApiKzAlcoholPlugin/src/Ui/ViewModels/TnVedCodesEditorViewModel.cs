@@ -204,7 +204,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Ui.ViewModels
             if (!code.IsValidTnVed() || this.IsDuplicate(code, excludedIndex))
             {
                 this.pluginContext.AddWarningMessage(
-                    PluginResources.TnVedCodeInvalidFormat,
+                    string.Format(PluginResources.TnVedCodeInvalidFormat, code),
                     PluginResources.PluginName);
                 return false;
             }
