@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Brarovo.Front.Api.Data.Assortment;
 using Brarovo.Front.Api.Data.Common;
@@ -80,7 +81,6 @@ namespace Brarovo.Front.Api
     {
         private readonly Subject<CardScannedEventArgs> cardScanned = new Subject<CardScannedEventArgs>();
         private readonly Subject<EventArgs> cardScanning = new Subject<EventArgs>();
-        private readonly Subject<EventArgs> cardScanningFailed = new Subject<EventArgs>();
         private readonly string dataDirectory;
 
         public StandInFront(string dataDirectory)
@@ -113,7 +113,8 @@ namespace Brarovo.Front.Api
 
         public IObservable<CardScannedEventArgs> CardScanned => cardScanned;
         public IObservable<EventArgs> CardScanning => cardScanning;
-        public IObservable<EventArgs> CardScanningFailed => cardScanningFailed;
+        /// <summary>The stand-in's scanner never fails a read.</summary>
+        public IObservable<EventArgs> CardScanningFailed { get; } = Observable.Never<EventArgs>();
 
         public string GetDataStorageDirectoryPath() => dataDirectory;
         public string GetApplicationVersion() => "stand-in";

@@ -6,6 +6,5 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Services;
 internal interface IPluginSettingsStore
 {
     PluginSettings Load();
-    void Save(PluginSettings settings);
     PluginSettings Update(Action<PluginSettings> mutate);
 }
