@@ -1,4 +1,5 @@
 using System.IO;
+using System.Windows.Input;
 using Brarovo.Front.Api.KzAlcoholPlugin.Data;
 using Brarovo.Front.Api.KzAlcoholPlugin.Data.Entity;
 using Brarovo.Front.Api.KzAlcoholPlugin.Models;
@@ -125,6 +126,36 @@ public class SettingsScreenTests
         keyboard.CloseCommand.Execute(null);
         Assert.Equal("porter", draft.SearchText);
         Assert.Null(settingsScreen.PopupContent);
+    }
+
+    [Fact]
+    public void SettingsThatCannotBeWrittenLeaveTheScreenUpAndTheNextTrySaves()
+    {
+        using var front = new Front();
+        var settingsScreen = front.CreateSettingsScreen();
+        var nomenclature = (NomenclatureSettingsViewModel)settingsScreen.CommonSettingsViewModel;
+        var telemetry = settingsScreen.TelemetrySettingsViewModel;
+
+        void Confirm(ICommand edit, string typed)
+        {
+            edit.Execute(null);
+            var keyboard = Assert.IsType<KeyboardViewModel>(settingsScreen.PopupContent);
+            keyboard.Input = typed;
+            keyboard.SaveChangesCommand.Execute(null);
+            Assert.Null(settingsScreen.PopupContent);
+        }
+
+        // Another program holds the file that the settings are first written to.
+        using (File.Open(Path.Combine(front.DataDirectory, "PluginSettings.json.tmp"), FileMode.Create, FileAccess.ReadWrite, FileShare.None))
+        {
+            Confirm(telemetry.EditCollectorUrlCommand, "http://localhost:4318");
+            Confirm(telemetry.EditExportIntervalCommand, "5");
+            Confirm(nomenclature.EditIntervalCommand, "30");
+        }
+
+        Assert.Equal(60, front.Get<IPluginSettingsStore>().Load().AutoSyncIntervalMinutes);
+        Confirm(nomenclature.EditIntervalCommand, "30");
+        Assert.Equal(30, front.Get<IPluginSettingsStore>().Load().AutoSyncIntervalMinutes);
     }
 
     [Fact]

@@ -24,6 +24,17 @@ public class StorageTests
         Assert.True(context.IndexExists("UX_OpenedContainers_MarkingCode"));
         var columns = context.Query<string>("SELECT name FROM pragma_table_info('OpenedContainers')").ToList();
         Assert.Subset(new HashSet<string>(columns), new HashSet<string> { "OrderNumber", "FirstFiscalReceiptNumber", "FirstFiscalizedAt", "ReservedAt" });
+
+        context.CreateTable<UnnamedTable>();
+        Assert.True(context.TableExists<UnnamedTable>());
+    }
+
+    /// <summary>An entity whose table attribute gives no name.</summary>
+    [LinqToDB.Mapping.Table]
+    private sealed class UnnamedTable
+    {
+        [LinqToDB.Mapping.Column]
+        public int Id { get; set; }
     }
 
     [Fact]

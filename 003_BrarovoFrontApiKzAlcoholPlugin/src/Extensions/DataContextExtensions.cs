@@ -57,7 +57,8 @@ internal static class DataContextExtensions
         string columnName, SqlDbType sqlType, string defaultValue = null)
     {
         var existingColumns = context.Query<dynamic>("PRAGMA table_info('" + (tableName ?? "").Replace("'", "''") + "')").ToList();
-        var columnExists = existingColumns.Any(r => r.name == columnName);
+        // SQLite column names ignore case, so "orderNumber" finds an existing "OrderNumber".
+        var columnExists = existingColumns.Any(r => string.Equals((string)r.name, columnName, StringComparison.OrdinalIgnoreCase));
 
         if (columnExists)
         {
@@ -93,8 +94,8 @@ internal static class DataContextExtensions
         try
         {
             var tableInfo = connection.Query<dynamic>("PRAGMA table_info('" + (tableName ?? "").Replace("'", "''") + "')").ToList();
-            // This throws when no column matches columnName with exact case. The rebuild loop
-            // below matches the name ignoring case.
+            // This throws when no column matches columnName. Like the rebuild loop below, it
+            // matches the name ignoring case.
             if (!IsColumnRequireAltering(tableInfo, columnName, newColumnDefinition))
             {
                 logger.Info("Table: " + tableName + " with column: " + columnName +
@@ -153,7 +154,6 @@ internal static class DataContextExtensions
             connection.Execute("DROP TABLE \"" + tempTableName + "\"");
 
             transaction.Commit();
-            connection.Execute("PRAGMA foreign_keys = ON;");
             logger.Info("Success");
         }
         catch (Exception ex)
@@ -161,6 +161,12 @@ internal static class DataContextExtensions
             transaction.Rollback();
             // The original exception is kept as the inner exception.
             throw new Exception("Error SQLite: " + ex.Message, ex);
+        }
+        finally
+        {
+            // Runs after the commit or rollback, since the pragma does nothing inside a
+            // transaction, so a skipped or failed rebuild turns foreign keys back on too.
+            connection.Execute("PRAGMA foreign_keys = ON;");
         }
     }
 
@@ -172,7 +178,7 @@ internal static class DataContextExtensions
     public static void RemoveColumn(this LinqToDB.Data.DataConnection context, string tableName, string columnName)
     {
         var columnSql = context.Query<dynamic>("PRAGMA table_info('" + (tableName ?? "").Replace("'", "''") + "')");
-        var columnExists = columnSql.Any(r => r.name == columnName);
+        var columnExists = columnSql.Any(r => string.Equals((string)r.name, columnName, StringComparison.OrdinalIgnoreCase));
         if (!columnExists)
         {
             return;
@@ -197,8 +203,8 @@ internal static class DataContextExtensions
                                         typeof(LinqToDB.Mapping.TableAttribute).FullName + ".");
         }
 
-        // A TableAttribute without a Name yields an empty table name.
-        return tableAttr.Name ?? string.Empty;
+        // A TableAttribute without a Name maps to the class name, as linq2db names the table.
+        return tableAttr.Name ?? type.Name;
     }
 
     private static string GetColumnSqliteType(SqlDbType sqlType)
@@ -223,7 +229,7 @@ internal static class DataContextExtensions
     private static bool IsColumnRequireAltering(List<dynamic> columnsRaw, string columnName,
         string newColumnDefinition)
     {
-        var currentColumnDef = columnsRaw.FirstOrDefault(c => (string)c.name == columnName);
+        var currentColumnDef = columnsRaw.FirstOrDefault(c => string.Equals((string)c.name, columnName, StringComparison.OrdinalIgnoreCase));
         if (currentColumnDef == null)
         {
             throw new InvalidOperationException("Column '" + columnName + "' not found");

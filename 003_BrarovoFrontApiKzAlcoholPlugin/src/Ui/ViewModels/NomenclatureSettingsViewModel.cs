@@ -153,7 +153,14 @@ internal sealed partial class NomenclatureSettingsViewModel : ObservableObject, 
     {
         try
         {
-            ShowKeyboardRequested?.Invoke(SearchText!, value => SearchText = value);
+            ShowKeyboardRequested?.Invoke(SearchText!, value =>
+            {
+                // A null result is a cancel and leaves the current search text unchanged.
+                if (value != null)
+                {
+                    SearchText = value;
+                }
+            });
         }
         catch (Exception ex)
         {
@@ -204,14 +211,23 @@ internal sealed partial class NomenclatureSettingsViewModel : ObservableObject, 
     [RelayCommand]
     private void SaveAndApplySyncSettings()
     {
-        var settings = settingsStore.Update(s =>
+        try
         {
-            s.AutoSyncEnabled = IsAutoSyncEnabled;
-            s.AutoSyncIntervalMinutes = IntervalMinutes;
-        });
+            var settings = settingsStore.Update(s =>
+            {
+                s.AutoSyncEnabled = IsAutoSyncEnabled;
+                s.AutoSyncIntervalMinutes = IntervalMinutes;
+            });
 
-        // The scheduler receives the settings returned by the store after the update.
-        syncScheduler.ApplySettings(settings);
+            // The scheduler receives the settings returned by the store after the update.
+            syncScheduler.ApplySettings(settings);
+        }
+        catch (Exception ex)
+        {
+            // Logged here, since the interval's keyboard callback runs outside EditInterval's
+            // try/catch.
+            logger.Error("Error during sync settings saving.", ex);
+        }
     }
 
     [RelayCommand]

@@ -284,7 +284,11 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Ui.ViewModels
             // UpdateProducts replaces every item instance, so the selection is restored by
             // ProductId. If the product is no longer in the catalogue, the selection becomes null.
             var selectedProductId = SelectedProduct?.ProductId;
-            UpdateProducts(nomenclatureService.GetNomenclature());
+            var nomenclature = nomenclatureService.GetNomenclature();
+            // A sync can fill a catalogue that was empty when the screen opened.
+            IsNotConfigured = nomenclature.Count == 0;
+            OnPropertyChanged(nameof(IsNotConfigured));
+            UpdateProducts(nomenclature);
             SetSelectedProduct(selectedProductId.HasValue
                 ? allProducts.FirstOrDefault(p => p.ProductId == selectedProductId.Value)
                 : null);

@@ -168,18 +168,25 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Ui.ViewModels
         [RelayCommand]
         private void SaveAndApply()
         {
-            // All three values are written in one update. Exceptions are not caught here, so they
-            // reach whoever invoked the command or callback.
-            PluginSettings settings = this.settingsStore.Update(s =>
+            try
             {
-                s.TelemetryCollectorUrl = this.CollectorUrl;
-                s.TelemetryCollectMetrics = this.CollectMetrics;
-                s.TelemetryExportIntervalMinutes = this.ExportIntervalMinutes;
-            });
+                // All three values are written in one update. A failure is logged here, since the
+                // keyboard callbacks that call this run outside their command's try/catch.
+                PluginSettings settings = this.settingsStore.Update(s =>
+                {
+                    s.TelemetryCollectorUrl = this.CollectorUrl;
+                    s.TelemetryCollectMetrics = this.CollectMetrics;
+                    s.TelemetryExportIntervalMinutes = this.ExportIntervalMinutes;
+                });
 
-            // The service is re-initialised with the stored settings on every save, so a new URL,
-            // metrics flag or interval takes effect at once.
-            this.telemetryService.Initialize(settings);
+                // The service is re-initialised with the stored settings on every save, so a new
+                // URL, metrics flag or interval takes effect at once.
+                this.telemetryService.Initialize(settings);
+            }
+            catch (Exception ex)
+            {
+                this.logger.Error("Error during telemetry settings saving.", ex);
+            }
         }
     }
 }
