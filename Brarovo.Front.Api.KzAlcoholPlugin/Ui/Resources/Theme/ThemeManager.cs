@@ -20,7 +20,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Ui.Resources.Theme
             try
             {
                 // Reading the scheme registers "pack:" with Uri before the theme address is built.
-                var themeUri = new Uri($"{PackUriHelper.UriSchemePack}://application:,,,/{typeof(ThemeManager).Assembly.GetName().Name};component/src/Ui/Resources/Theme/{themeName}.xaml");
+                var themeUri = new Uri($"{PackUriHelper.UriSchemePack}://application:,,,/{typeof(ThemeManager).Assembly.GetName().Name};component/Ui/Resources/Theme/{themeName}.xaml");
 
                 var theme = new AdvancedResourceDictionary();
                 theme.MergedDictionaries.Add(new CachedResourceDictionary { Source = themeUri });
