@@ -37,21 +37,21 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
 
     public IReadOnlyCollection<MenuItemProductInfoEntityItem> GetMenuItemProductInfos()
     {
-      return this.ExecuteDatabaseOperation((() => this.MenuItemProductInfos.ToList()));
+      return this.ExecuteDatabaseOperation(() => this.MenuItemProductInfos.ToList());
     }
 
     public IReadOnlyCollection<OpenedContainerEntityItem> GetOpenedContainers()
     {
-      return this.ExecuteDatabaseOperation((() => this.OpenedContainers.ToList()));
+      return this.ExecuteDatabaseOperation(() => this.OpenedContainers.ToList());
     }
 
     public void AddVersionDb(int migrationMaxNumber)
     {
-      this.ExecuteDatabaseOperation((() =>
+      this.ExecuteDatabaseOperation(() =>
       {
         var versionDbEntityItem = (from x in this.VersionDb
-                                   where x.Key == "LastRunnedDbMigration"
-                                   select x).SingleOrDefault<VersionDbEntityItem>();
+                                   where x.Key == VersionDbEntityItem.VersionDbRowId
+                                   select x).SingleOrDefault();
         // An existing version row is left as is. Only a store with no version row is stamped with
         // migrationMaxNumber, so a fresh store counts as already at that number.
         if (versionDbEntityItem != null)
@@ -60,10 +60,9 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
         }
         else
         {
-          VersionDbEntityItem versionDbEntityItem2 = new VersionDbEntityItem(migrationMaxNumber);
-          this.Insert(versionDbEntityItem2);
+          this.Insert(new VersionDbEntityItem(migrationMaxNumber));
         }
-      }));
+      });
     }
 
     /// <summary>
@@ -72,73 +71,73 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
     /// </summary>
     public void UpdateVersionDb(int migrationNumber)
     {
-      this.ExecuteDatabaseOperation((() =>
+      this.ExecuteDatabaseOperation(() =>
       {
         (from item in this.VersionDb
-         where item.Key == "LastRunnedDbMigration"
-         select item).Set<VersionDbEntityItem, int>((x => x.Number), migrationNumber).Set<VersionDbEntityItem, DateTime>((x => x.DateTime), DateTime.Now).Update();
-      }));
+         where item.Key == VersionDbEntityItem.VersionDbRowId
+         select item).Set(x => x.Number, migrationNumber).Set(x => x.DateTime, DateTime.Now).Update();
+      });
     }
 
     public int GetVersionDb()
     {
-      return this.ExecuteDatabaseOperation((() =>
+      return this.ExecuteDatabaseOperation(() =>
       {
         VersionDbEntityItem versionDbEntityItem = (from x in this.VersionDb
-                                                   where x.Key == "LastRunnedDbMigration"
-                                                   select x).SingleOrDefault<VersionDbEntityItem>();
+                                                   where x.Key == VersionDbEntityItem.VersionDbRowId
+                                                   select x).SingleOrDefault();
         // A missing version row reads as 0. A second row with this key makes SingleOrDefault
         // throw, which surfaces as DataException.
         return versionDbEntityItem == null ? 0 : versionDbEntityItem.Number;
-      }));
+      });
     }
 
     public Guid? GetLastSyncedTerminalsGroupId()
     {
       // A missing row and a stored null both return null.
-      return this.ExecuteDatabaseOperation((() =>
-        (from item in NomenclatureSyncStates where item.Key == "LastSyncedTerminalsGroupId" select item).SingleOrDefault()?.Value));
+      return this.ExecuteDatabaseOperation(() =>
+        (from item in NomenclatureSyncStates where item.Key == NomenclatureSyncStateEntityItem.LastSyncedTerminalsGroupIdKey select item).SingleOrDefault()?.Value);
     }
 
     public void SetLastSyncedTerminalsGroupId(Guid? terminalsGroupId)
     {
-      ExecuteDatabaseOperation((() =>
+      ExecuteDatabaseOperation(() =>
       {
         var existing = (from item in NomenclatureSyncStates
-                        where item.Key == "LastSyncedTerminalsGroupId"
+                        where item.Key == NomenclatureSyncStateEntityItem.LastSyncedTerminalsGroupIdKey
                         select item).SingleOrDefault();
         // The first call inserts the row and later calls update it in place. This keeps one row
         // per key, so the SingleOrDefault reads keep working.
         if (existing == null)
         {
-          this.Insert(new NomenclatureSyncStateEntityItem("LastSyncedTerminalsGroupId", terminalsGroupId));
+          this.Insert(new NomenclatureSyncStateEntityItem(NomenclatureSyncStateEntityItem.LastSyncedTerminalsGroupIdKey, terminalsGroupId));
           return;
         }
 
         (from item in NomenclatureSyncStates
-         where item.Key == "LastSyncedTerminalsGroupId"
+         where item.Key == NomenclatureSyncStateEntityItem.LastSyncedTerminalsGroupIdKey
          select item)
-          .Set<NomenclatureSyncStateEntityItem, Guid?>(item => item.Value, terminalsGroupId)
+          .Set(item => item.Value, terminalsGroupId)
           .Update();
-      }));
+      });
     }
 
     public void UpdateMenuItemProductInfos(IReadOnlyCollection<MenuItemProductInfoEntityItem> newProducts)
     {
-      this.ExecuteDatabaseOperation((() =>
+      this.ExecuteDatabaseOperation(() =>
       {
         // The transaction makes the upserts and the delete land together. An exception before
         // Commit disposes it uncommitted and leaves the table unchanged.
         using (var transaction = this.BeginTransaction())
         {
-          var existingProductsDictionary = this.MenuItemProductInfos.ToDictionary((Func<MenuItemProductInfoEntityItem, Guid>)(i => i.ProductId));
+          var existingProductsDictionary = this.MenuItemProductInfos.ToDictionary(i => i.ProductId);
           // Products that still have an opened container keep their info even when the menu no
           // longer lists them.
-          var openedMarkingCodesKeys = new HashSet<Guid>(OpenedContainers.Select(i => i.ProductId));
+          var openedProductIds = new HashSet<Guid>(OpenedContainers.Select(i => i.ProductId));
           var actualKeys = new HashSet<Guid>();
-          foreach (var menuItemProductInfo1 in newProducts)
+          foreach (var menuItemProductInfo in newProducts)
           {
-            var productId = menuItemProductInfo1.ProductId;
+            var productId = menuItemProductInfo.ProductId;
             // When newProducts repeats a ProductId, only the first occurrence is written.
             if (!actualKeys.Add(productId))
             {
@@ -147,34 +146,34 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
 
             if (existingProductsDictionary.ContainsKey(productId))
             {
-              this.Update(menuItemProductInfo1);
+              this.Update(menuItemProductInfo);
             }
             else
             {
-              this.Insert(menuItemProductInfo1);
+              this.Insert(menuItemProductInfo);
             }
           }
           // A row is removed only if it is neither in the new list nor referenced by an opened
           // container. An empty newProducts therefore deletes every unreferenced row.
-          var removedKeys = existingProductsDictionary.Where((i => !actualKeys.Contains(i.Key) && !openedMarkingCodesKeys.Contains(i.Key))).Select((i => i.Key)).ToList();
+          var removedKeys = existingProductsDictionary.Where(i => !actualKeys.Contains(i.Key) && !openedProductIds.Contains(i.Key)).Select(i => i.Key).ToList();
           // Skipped when nothing is stale, so no delete with an empty key list is sent.
-          if ((removedKeys).Count > 0)
-            this.MenuItemProductInfos.Where((i => removedKeys.Contains(i.ProductId))).Delete();
+          if (removedKeys.Count > 0)
+            this.MenuItemProductInfos.Where(i => removedKeys.Contains(i.ProductId)).Delete();
 
           transaction.Commit();
         }
-      }));
+      });
     }
 
     public OpenedContainerEntityItem FindOpenedContainerByMarkingCode(string markingCode)
     {
       // Returns null when no container has this code. More than one match throws, which surfaces
       // as DataException.
-      return this.ExecuteDatabaseOperation((() =>
+      return this.ExecuteDatabaseOperation(() =>
       {
         return OpenedContainers
-          .SingleOrDefault((item => item.MarkingCode == markingCode));
-      }));
+          .SingleOrDefault(item => item.MarkingCode == markingCode);
+      });
     }
 
     /// <summary>
@@ -184,7 +183,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
     /// </summary>
     public OpenedContainerEntityItem TryReserveEarliestNotWrittenOff(Guid productId, DateTime reservedAt)
     {
-      return this.ExecuteDatabaseOperation((() =>
+      return this.ExecuteDatabaseOperation(() =>
       {
         using var transaction = this.BeginTransaction();
         // The oldest opened bottle of the product is taken first, ordered by OpenedAt.
@@ -211,7 +210,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
         candidate.MarkingCodeStatus = MarkingCodeStatus.ReservedForFirstReceipt;
         candidate.ReservedAt = reservedAt;
         return candidate;
-      }));
+      });
     }
 
     /// <summary>
@@ -220,7 +219,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
     /// </summary>
     public void MarkFiscalized(string markingCode, int orderNumber, string firstFiscalReceiptNumber, DateTime fiscalizedAt)
     {
-      this.ExecuteDatabaseOperation((() =>
+      this.ExecuteDatabaseOperation(() =>
       {
         // Only a reserved code moves to Fiscalized. An unreserved, already released or unknown
         // code is left unchanged without an error. Clearing ReservedAt keeps it set only while a
@@ -233,7 +232,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
           .Set(item => item.FirstFiscalizedAt, fiscalizedAt)
           .Set(item => item.ReservedAt, (DateTime?)null)
           .Update();
-      }));
+      });
     }
 
     /// <summary>
@@ -243,7 +242,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
     /// </summary>
     public void ReleaseReservation(string markingCode)
     {
-      this.ExecuteDatabaseOperation((() =>
+      this.ExecuteDatabaseOperation(() =>
       {
         // This is a no-op unless the code is still reserved, so a release after MarkFiscalized
         // cannot undo fiscalization.
@@ -252,7 +251,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
           .Set(item => item.MarkingCodeStatus, MarkingCodeStatus.NotWrittenOff)
           .Set(item => item.ReservedAt, (DateTime?)null)
           .Update();
-      }));
+      });
     }
 
     /// <summary>
@@ -261,7 +260,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
     /// </summary>
     public int ReleaseStaleReservations(DateTime olderThan)
     {
-      return this.ExecuteDatabaseOperation((() =>
+      return this.ExecuteDatabaseOperation(() =>
       {
         // The comparison is strictly older. With olderThan = now minus 10 minutes, a reservation
         // made 11 minutes ago is released and one made exactly 10 minutes ago is kept. Rows with a
@@ -274,7 +273,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
           .Set(item => item.MarkingCodeStatus, MarkingCodeStatus.NotWrittenOff)
           .Set(item => item.ReservedAt, (DateTime?)null)
           .Update();
-      }));
+      });
     }
 
     /// <summary>
@@ -298,7 +297,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
       }
       catch (Exception ex)
       {
-        logger.ErrorFormat("Database operation failed: {0}", (ex.Message));
+        logger.ErrorFormat("Database operation failed: {0}", ex.Message);
         throw new DataException(PluginResources.DatabaseError, ex);
       }
     }
@@ -330,7 +329,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
       }
       catch (Exception exc)
       {
-        logger.ErrorFormat("Database operation failed: {0}", (exc.Message));
+        logger.ErrorFormat("Database operation failed: {0}", exc.Message);
         throw new DataException(PluginResources.DatabaseError, exc);
       }
     }
@@ -343,7 +342,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data
       }
       catch (Exception exc)
       {
-        logger.ErrorFormat("Database operation failed: {0}", (exc.Message));
+        logger.ErrorFormat("Database operation failed: {0}", exc.Message);
         throw new DataException(PluginResources.DatabaseError, exc);
       }
     }

@@ -7,7 +7,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Data.Migrations.Migrations;
 /// Number 3 runs after migration 2, which creates the table these columns are added to. The column
 /// names must match the entity's nullable properties.
 /// </summary>
-[Brarovo.Front.Api.KzAlcoholPlugin.Data.Migrations.MigrationNumber(3)]
+[MigrationNumber(3)]
 internal sealed class AddFiscalizationFieldsToOpenedContainersMigration(ILog logger) : BaseMigration(logger)
 {
     public override void Execute(KzAlcoholPluginStorageDataContext context)

@@ -4,7 +4,7 @@ using Brarovo.Front.Api.KzAlcoholPlugin.Extensions;
 
 namespace Brarovo.Front.Api.KzAlcoholPlugin.Data.Migrations.Migrations;
 
-[Brarovo.Front.Api.KzAlcoholPlugin.Data.Migrations.MigrationNumber(2)]
+[MigrationNumber(2)]
 internal sealed class CreateOpenedContainersMigration(ILog logger) : BaseMigration(logger)
 {
     public override void Execute(KzAlcoholPluginStorageDataContext context)
