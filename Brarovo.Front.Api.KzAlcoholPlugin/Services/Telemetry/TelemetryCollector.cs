@@ -79,7 +79,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Services.Telemetry
                 .AddService(pluginContext.GetAssemblyName(), serviceVersion: pluginContext.GetAssemblyVersion().ToString())
                 .AddAttributes(new Dictionary<string, object>()
                 {
-                    { "data_stream.namespace", "kz-alcohol" },
+                    { "data_stream.namespace", TelemetrySettings.DataStreamNamespace },
                     { "iiko.front.version", pluginContext.GetApplicationVersion() },
                     { "plugin.version", pluginContext.GetAssemblyVersion().ToString() },
                     { "crm.id", pluginContext.GetCrmId() ?? 0 },

@@ -41,7 +41,7 @@ internal sealed partial class NomenclatureSettingsViewModel : ObservableObject, 
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(AutoSyncIntervalDescription))]
-    private int intervalMinutes = 60;
+    private int intervalMinutes = NomenclatureSyncSettings.DefaultIntervalMinutes;
 
     public Action<string, Action<string>>? ShowKeyboardRequested { get; set; }
 
@@ -190,8 +190,8 @@ internal sealed partial class NomenclatureSettingsViewModel : ObservableObject, 
                 {
                     pluginContext.AddWarningMessage(
                         string.Format(PluginResources.AutoSyncIntervalRange,
-                            10,
-                            60),
+                            NomenclatureSyncSettings.MinIntervalMinutes,
+                            NomenclatureSyncSettings.MaxIntervalMinutes),
                         PluginResources.PluginName);
                     return;
                 }

@@ -26,10 +26,10 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Ui.ViewModels
         private string collectorUrl = "https://telemetry.example";
 
         [ObservableProperty]
-        private bool collectMetrics = true;
+        private bool collectMetrics = TelemetrySettings.DefaultCollectMetrics;
 
         [ObservableProperty]
-        private int exportIntervalMinutes = 60;
+        private int exportIntervalMinutes = TelemetrySettings.DefaultExportIntervalMinutes;
 
         /// <summary>
         /// Raised when a keyboard overlay should be shown with the specified initial text;
@@ -136,18 +136,16 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Ui.ViewModels
                             return;
                         }
 
-                        // Non-numeric text and out-of-range numbers get the same warning. The
-                        // bounds shown (1 to 1440 minutes, which is 24 hours) are written here
-                        // apart from IsExportIntervalValid, so a change to the valid range must
-                        // update both.
+                        // Non-numeric text and out-of-range numbers get the same warning, which
+                        // shows the bounds IsExportIntervalValid checks.
                         if (!int.TryParse(result, out int intervalMinutes)
                             || !TelemetrySettings.IsExportIntervalValid(intervalMinutes))
                         {
                             this.pluginContext.AddWarningMessage(
                                 string.Format(
                                     PluginResources.TelemetryExportIntervalRange,
-                                    1,
-                                    1440),
+                                    TelemetrySettings.MinExportIntervalMinutes,
+                                    TelemetrySettings.MaxExportIntervalMinutes),
                                 PluginResources.PluginName);
                             return;
                         }
