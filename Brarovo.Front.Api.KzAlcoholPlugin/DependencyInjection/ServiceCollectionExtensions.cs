@@ -119,7 +119,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.DependencyInjection
 		{
 			// One HttpClient serves the whole process. The gzip handler wraps HttpClientHandler,
 			// so it sees every request before it reaches the network handler.
-			services.AddSingleton(_ => new HttpClient(new Services.Telemetry.GzipCompressingHandler(new HttpClientHandler())));
+			services.AddSingleton(_ => new HttpClient(new GzipCompressingHandler(new HttpClientHandler())));
 			services.AddSingleton<ITelemetryInfrastructureFactory, OtlpTelemetryInfrastructureFactory>();
 			services.AddSingleton<TelemetryCollectorFactory>();
 			// A new collector is created on every resolve, while the telemetry service itself is a

@@ -11,31 +11,31 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Extensions;
 
 internal static class DataContextExtensions
 {
-    public static bool TableExists<T>(this LinqToDB.Data.DataConnection connection)
+    public static bool TableExists<T>(this DataConnection connection)
     {
         return TableExists(connection, GetTableName(typeof(T)));
     }
 
-    public static bool TableExists(this LinqToDB.Data.DataConnection connection, string tableName)
+    public static bool TableExists(this DataConnection connection, string tableName)
     {
         // FirstOrDefault gives 0 when no row comes back, so a missing result reads as "not found".
         return connection
             .Query<int>("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = @tableName",
-                new LinqToDB.Data.DataParameter("@tableName", tableName))
+                new DataParameter("@tableName", tableName))
             .FirstOrDefault() > 0;
     }
 
-    public static bool IndexExists(this LinqToDB.Data.DataConnection connection, string indexName)
+    public static bool IndexExists(this DataConnection connection, string indexName)
     {
         return connection
             .Query<int>("SELECT COUNT(*) FROM sqlite_master WHERE type = 'index' AND name = @indexName",
-                new LinqToDB.Data.DataParameter("@indexName", indexName))
+                new DataParameter("@indexName", indexName))
             .FirstOrDefault() > 0;
     }
 
-    public static LinqToDB.ITable<T> CreateTable<T>(this IDataContext dataContext)
+    public static ITable<T> CreateTable<T>(this IDataContext dataContext)
     {
-        return dataContext.CreateTable<T>(new LinqToDB.CreateTableOptions(
+        return dataContext.CreateTable<T>(new CreateTableOptions(
             StatementHeader: null,
             StatementFooter: null,
             DatabaseName: null,
@@ -47,13 +47,13 @@ internal static class DataContextExtensions
         ));
     }
 
-    public static void AddColumn<T>(this LinqToDB.Data.DataConnection context, ILog logger, string columnName,
+    public static void AddColumn<T>(this DataConnection context, ILog logger, string columnName,
         SqlDbType sqlType, string defaultValue = null)
     {
         AddColumn(context, logger, GetTableName(typeof(T)), columnName, sqlType, defaultValue);
     }
 
-    public static void AddColumn(this LinqToDB.Data.DataConnection context, ILog logger, string tableName,
+    public static void AddColumn(this DataConnection context, ILog logger, string tableName,
         string columnName, SqlDbType sqlType, string defaultValue = null)
     {
         var existingColumns = context.Query<dynamic>("PRAGMA table_info('" + (tableName ?? "").Replace("'", "''") + "')").ToList();
@@ -77,13 +77,13 @@ internal static class DataContextExtensions
         logger.Info("Success");
     }
 
-    public static void AlterColumn<T>(this LinqToDB.Data.DataConnection connection, ILog logger, string columnName,
+    public static void AlterColumn<T>(this DataConnection connection, ILog logger, string columnName,
         string newColumnDefinition)
     {
         AlterColumn(connection, logger, GetTableName(typeof(T)), columnName, newColumnDefinition);
     }
 
-    public static void AlterColumn(this LinqToDB.Data.DataConnection connection, ILog logger, string tableName,
+    public static void AlterColumn(this DataConnection connection, ILog logger, string tableName,
         string columnName, string newColumnDefinition)
     {
         connection.Execute("PRAGMA journal_mode = WAL;");
@@ -170,12 +170,12 @@ internal static class DataContextExtensions
         }
     }
 
-    public static void RemoveColumn<T>(this LinqToDB.Data.DataConnection context, string columnName)
+    public static void RemoveColumn<T>(this DataConnection context, string columnName)
     {
         RemoveColumn(context, GetTableName(typeof(T)), columnName);
     }
 
-    public static void RemoveColumn(this LinqToDB.Data.DataConnection context, string tableName, string columnName)
+    public static void RemoveColumn(this DataConnection context, string tableName, string columnName)
     {
         var columnSql = context.Query<dynamic>("PRAGMA table_info('" + (tableName ?? "").Replace("'", "''") + "')");
         var columnExists = columnSql.Any(r => string.Equals((string)r.name, columnName, StringComparison.OrdinalIgnoreCase));

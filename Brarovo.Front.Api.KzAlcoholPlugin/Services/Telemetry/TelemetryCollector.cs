@@ -21,7 +21,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Services.Telemetry
         private readonly Counter<long> generalFailsCounter;
 
         private readonly Dictionary<string, Counter<long>> additionalCounters = new Dictionary<string, Counter<long>>();
-        private readonly System.Net.Http.HttpClient httpClient;
+        private readonly HttpClient httpClient;
         private readonly IPluginContextAdapter pluginContext;
         private readonly ITelemetryInfrastructureFactory infraFactory;
         private readonly ILog logger;
@@ -32,7 +32,7 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Services.Telemetry
         private TelemetryInfrastructure infrastructure;
 
         public TelemetryCollector(
-            System.Net.Http.HttpClient httpClient,
+            HttpClient httpClient,
             IPluginContextAdapter pluginContext,
             ITelemetryInfrastructureFactory infraFactory,
             ILog logger)

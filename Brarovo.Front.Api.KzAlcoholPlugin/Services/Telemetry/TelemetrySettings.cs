@@ -50,8 +50,8 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Services.Telemetry
             // usable interval. For example, 0 or -5 becomes 1 minute and 5000 becomes 1440 minutes
             // (24 hours).
             return TimeSpan.FromMinutes(
-                System.Math.Max(MinExportIntervalMinutes,
-                    System.Math.Min(MaxExportIntervalMinutes, minutes)));
+                Math.Max(MinExportIntervalMinutes,
+                    Math.Min(MaxExportIntervalMinutes, minutes)));
         }
 
         /// <summary>

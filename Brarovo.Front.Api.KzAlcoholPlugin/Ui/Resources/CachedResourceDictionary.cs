@@ -13,13 +13,13 @@ namespace Brarovo.Front.Api.KzAlcoholPlugin.Ui.Resources
         /// <summary>
         /// Cached dictionaries dictionary.
         /// </summary>
-        internal static readonly System.Collections.Generic.Dictionary<string, System.Windows.ResourceDictionary> Cache = new Dictionary<string, ResourceDictionary>();
+        internal static readonly Dictionary<string, ResourceDictionary> Cache = new Dictionary<string, ResourceDictionary>();
 
         /// <summary>
         /// The cache key is only the lowercased file name, so files with the same name in different
         /// folders share one entry.
         /// </summary>
-        private System.Uri source;
+        private Uri source;
         private AdvancedResourceDictionary owner;
 
         /// <inheritdoc />
